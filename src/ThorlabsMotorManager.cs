@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+
+namespace Motors
+{
+    public class ThorlabsMotorManager
+    {
+        List<ThorlabsMotor> motors;
+        public ThorlabsMotorManager()
+        {
+            InitialMotors();
+            // The device list is built here so that connecting by serial number can find devices.
+            Thorlabs.MotionControl.DeviceManagerCLI.DeviceManagerCLI.BuildDeviceList();
+        }
+
+        public List<string> SerialNumberDetect()
+        {
+            Thorlabs.MotionControl.DeviceManagerCLI.DeviceManagerCLI.BuildDeviceList();
+            List<string> serialNumbers = Thorlabs.MotionControl.DeviceManagerCLI.DeviceManagerCLI.GetDeviceList();
+            return serialNumbers;
+        }
+
+        public void InitialMotors()
+        {
+            motors = new List<ThorlabsMotor> { };
+        }
+        public bool ConnectMotor(List<string> motorSerialNumbers)
+        {
+            foreach (string motorSerialNumber in motorSerialNumbers)
+            {
+                bool cr = ConnectMotor(motorSerialNumber);
+                // Stops at the first failure; motors already connected stay in the list.
+                if (!cr)
+                    return cr;
+            }
+            return true;
+        }
+        public bool ConnectMotor(string motorSerialNumbers)
+        {
+            try
+            {
+                // The serial number prefix picks the controller class; a number with any other
+                // prefix adds nothing and still returns true.
+                if (motorSerialNumbers.StartsWith("28"))
+                {
+                    motors.Add(new KDB101(motorSerialNumbers));
+                }
+                if (motorSerialNumbers.StartsWith("27"))
+                {
+                    motors.Add(new KDC101(motorSerialNumbers));
+                }
+            }
+            catch (Exception)
+            {
+                // Any exception while connecting, configuring or homing shows this message and
+                // returns false.
+                System.Windows.MessageBox.Show(motorSerialNumbers+"电机连接失败");
+                return false;
+            }
+            return true;
+        }
+    }
+}
