@@ -6,6 +6,7 @@ namespace Motors
     public class ThorlabsMotorManager
     {
         List<ThorlabsMotor> motors;
+        public List<ThorlabsMotor> Motors { get { return motors; } }
         public ThorlabsMotorManager()
         {
             InitialMotors();

@@ -215,7 +215,7 @@ namespace Motors
     /// <summary>
     /// Base type whose methods do nothing; each controller class overrides all of them.
     /// </summary>
-    class ThorlabsMotor
+    public class ThorlabsMotor
     {
 
         public ThorlabsMotor()
