@@ -23,6 +23,7 @@ namespace Motors.Tests
 
         static ThorlabsMotor Connect(string serialNumber)
         {
+            // The manager builds the device list that connecting looks serial numbers up in.
             new ThorlabsMotorManager();
             return serialNumber.StartsWith("28") ? (ThorlabsMotor)new KDB101(serialNumber) : new KDC101(serialNumber);
         }
