@@ -20,6 +20,7 @@ namespace Motors
     {
         KCubeBrushlessMotor device = null;
         string serialNumber = "";
+        int moveAttempts = 0;
 
         public KDB101(string serialnumber)
         {
@@ -53,8 +54,9 @@ namespace Motors
         }
         public override void Home()
         {
-            // Keeps retrying homing every 100 ms until Home returns without an exception, so a
-            // device that never homes hangs here.
+            // Retries homing every 100 ms until Home returns without an exception, and throws the
+            // last exception after RetryLimit attempts.
+            int attempts = 0;
             while (true)
             {
                 try
@@ -64,6 +66,8 @@ namespace Motors
                 }
                 catch (Exception)
                 {
+                    if (++attempts >= RetryLimit)
+                        throw;
                     Thread.Sleep(100);
                     continue;
                 }
@@ -84,12 +88,18 @@ namespace Motors
                 if (position < 0M)
                     position += 360M;
                 device.MoveTo(position, 0);
+                moveAttempts = 0;
             }
             catch (Exception)
             {
+                if (++moveAttempts >= RetryLimit)
+                {
+                    moveAttempts = 0;
+                    throw;
+                }
                 Thread.Sleep(100);
                 // Retries after any exception by calling itself again with the folded position,
-                // with no limit on attempts or recursion depth.
+                // and throws after RetryLimit attempts.
                 MoveToPosition(position);
             }
         }
@@ -130,6 +140,7 @@ namespace Motors
     {
         KCubeDCServo device = null;
         string serialNumber = "";
+        int moveAttempts = 0;
 
         public KDC101(string serialnumber)
         {
@@ -157,6 +168,7 @@ namespace Motors
         }
         public override void Home()
         {
+            int attempts = 0;
             while (true)
             {
                 try
@@ -166,6 +178,8 @@ namespace Motors
                 }
                 catch (Exception)
                 {
+                    if (++attempts >= RetryLimit)
+                        throw;
                     Thread.Sleep(100);
                     continue;
                 }
@@ -184,9 +198,15 @@ namespace Motors
                 if(position<0M)
                     position += 360M;
                 device.MoveTo(position, 0);
+                moveAttempts = 0;
             }
             catch (Exception)
             {
+                if (++moveAttempts >= RetryLimit)
+                {
+                    moveAttempts = 0;
+                    throw;
+                }
                 Thread.Sleep(100);
                 MoveToPosition(position);
             }
@@ -217,6 +237,8 @@ namespace Motors
     /// </summary>
     public class ThorlabsMotor
     {
+        /// <summary>Refused attempts, 100 ms apart, after which Home and MoveToPosition throw.</summary>
+        protected const int RetryLimit = 20;
 
         public ThorlabsMotor()
         {

@@ -1,7 +1,7 @@
 // Plain stand-in for Thorlabs' Kinesis .NET API and the K-Cube devices attached to it, which can't be
 // had here. It holds only the members that src/ calls. The attached devices are the serial numbers
-// in the environment variable THORLABS_DEVICES (comma-separated); a stage moves at once, with no
-// hardware behind it.
+// in the environment variable THORLABS_DEVICES (comma-separated); a device left out of it when the
+// list is built again is unplugged. A stage moves at once, with no hardware behind it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -118,8 +118,8 @@ namespace Thorlabs.MotionControl.GenericMotorCLI.AdvancedMotor
 
         void CheckReady()
         {
-            if (!connected || !enabled)
-                throw new MotorException("Device " + serialNumber + " is not connected and enabled.");
+            if (!connected || !enabled || !DeviceManagerCLI.DeviceManagerCLI.GetDeviceList().Contains(serialNumber))
+                throw new MotorException("Device " + serialNumber + " is not attached, connected and enabled.");
         }
     }
 }

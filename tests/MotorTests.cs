@@ -28,6 +28,12 @@ namespace Motors.Tests
             return serialNumber.StartsWith("28") ? (ThorlabsMotor)new KDB101(serialNumber) : new KDC101(serialNumber);
         }
 
+        static void UnplugAll()
+        {
+            Environment.SetEnvironmentVariable("THORLABS_DEVICES", "");
+            new ThorlabsMotorManager();
+        }
+
         [Fact]
         public void SerialNumberDetectListsAttachedDevices()
         {
@@ -45,6 +51,10 @@ namespace Motors.Tests
 
             string unattached = serialNumber.Substring(0, 2) + "999999";
             Assert.ThrowsAny<Exception>(() => Connect(unattached));
+
+            // An unplugged stage keeps refusing to home; Home gives up and throws.
+            UnplugAll();
+            Assert.True(Finishes(() => Assert.ThrowsAny<Exception>(() => motor.Home()), 4000));
         }
 
         [Theory]
@@ -58,6 +68,10 @@ namespace Motors.Tests
                 Assert.True(Finishes(() => motor.MoveToPosition(move[0])), "move to " + move[0]);
                 Assert.True(Finishes(() => motor.DetermineArriveOrNot_Fast(move[1])), move[0] + " should end at " + move[1]);
             }
+
+            // An unplugged stage keeps refusing to move; MoveToPosition gives up and throws.
+            UnplugAll();
+            Assert.True(Finishes(() => Assert.ThrowsAny<Exception>(() => motor.MoveToPosition(45M)), 4000));
         }
 
         [Theory]
