@@ -41,15 +41,17 @@ namespace Motors
             try
             {
                 // The serial number prefix picks the controller class; a number with any other
-                // prefix adds nothing and still returns true.
+                // prefix adds nothing and returns false.
                 if (motorSerialNumbers.StartsWith("28"))
                 {
                     motors.Add(new KDB101(motorSerialNumbers));
                 }
-                if (motorSerialNumbers.StartsWith("27"))
+                else if (motorSerialNumbers.StartsWith("27"))
                 {
                     motors.Add(new KDC101(motorSerialNumbers));
                 }
+                else
+                    return false;
             }
             catch (Exception)
             {

@@ -33,7 +33,16 @@ namespace Motors
             device = KCubeBrushlessMotor.CreateKCubeBrushlessMotor(serialNumber);
             device.Connect(serialNumber);
 
-            InitialDevice(1800, 13000);
+            try
+            {
+                InitialDevice(1800, 13000);
+            }
+            catch (Exception)
+            {
+                device.StopPolling();
+                device.Disconnect(true);
+                throw;
+            }
         }
         public override void InitialDevice(decimal maxVelocity, decimal acceleration)
         {
@@ -117,8 +126,9 @@ namespace Motors
                 if (temp < 0.05M || temp > 359.95M)
                 {
                     Thread.Sleep(50);
-                    // Tests the same captured temp again after the pause, without reading the
-                    // position anew, so this test always agrees with the first.
+                    temp = Math.Abs(newPosition1 - device.Position);
+                    // Reads the position anew after the pause, so a stage that only passes the
+                    // target is not taken as arrived.
                     if (temp < 0.05M || temp > 359.95M)
                     {
                         flag = false;
@@ -153,7 +163,16 @@ namespace Motors
             device = KCubeDCServo.CreateKCubeDCServo(serialNumber);
             device.Connect(serialNumber);
 
-            InitialDevice(25, 25);
+            try
+            {
+                InitialDevice(25, 25);
+            }
+            catch (Exception)
+            {
+                device.StopPolling();
+                device.Disconnect(true);
+                throw;
+            }
         }
         public override void InitialDevice(decimal maxVelocity, decimal acceleration)
         {
@@ -221,6 +240,7 @@ namespace Motors
                 if (temp < 0.05M || temp > 359.95M)
                 {
                     Thread.Sleep(50);
+                    temp = Math.Abs(newPosition1 - device.Position);
                     if (temp < 0.05M || temp > 359.95M)
                     {
                         flag = false;

@@ -93,6 +93,14 @@ namespace Thorlabs.MotionControl.GenericMotorCLI.AdvancedMotor
 
         public void StartPolling(int milliseconds) { }
 
+        public void StopPolling() { }
+
+        public void Disconnect(bool closeConnection)
+        {
+            connected = false;
+            enabled = false;
+        }
+
         public void EnableDevice()
         {
             enabled = connected;
