@@ -26,9 +26,9 @@ namespace Motors
         {
             serialNumber = serialnumber;
             device = null;
-            ConectMotor();
+            ConnectMotor();
         }
-        public override void ConectMotor()
+        public override void ConnectMotor()
         {
             device = KCubeBrushlessMotor.CreateKCubeBrushlessMotor(serialNumber);
             device.Connect(serialNumber);
@@ -156,9 +156,9 @@ namespace Motors
         {
             serialNumber = serialnumber;
             device = null;
-            ConectMotor();
+            ConnectMotor();
         }
-        public override void ConectMotor()
+        public override void ConnectMotor()
         {
             device = KCubeDCServo.CreateKCubeDCServo(serialNumber);
             device.Connect(serialNumber);
@@ -263,7 +263,7 @@ namespace Motors
         public ThorlabsMotor()
         {
         }
-        public virtual void ConectMotor()
+        public virtual void ConnectMotor()
         {
 
         }
