@@ -36,19 +36,19 @@ namespace Motors
             }
             return true;
         }
-        public bool ConnectMotor(string motorSerialNumbers)
+        public bool ConnectMotor(string motorSerialNumber)
         {
             try
             {
                 // The serial number prefix picks the controller class; a number with any other
                 // prefix adds nothing and returns false.
-                if (motorSerialNumbers.StartsWith("28"))
+                if (motorSerialNumber.StartsWith("28"))
                 {
-                    motors.Add(new KDB101(motorSerialNumbers));
+                    motors.Add(new KDB101(motorSerialNumber));
                 }
-                else if (motorSerialNumbers.StartsWith("27"))
+                else if (motorSerialNumber.StartsWith("27"))
                 {
-                    motors.Add(new KDC101(motorSerialNumbers));
+                    motors.Add(new KDC101(motorSerialNumber));
                 }
                 else
                     return false;
@@ -57,7 +57,7 @@ namespace Motors
             {
                 // Any exception while connecting, configuring or homing shows this message and
                 // returns false.
-                System.Windows.MessageBox.Show(motorSerialNumbers+"电机连接失败");
+                System.Windows.MessageBox.Show(motorSerialNumber+"电机连接失败");
                 return false;
             }
             return true;
