@@ -29,10 +29,9 @@ namespace Motors
         {
             foreach (string motorSerialNumber in motorSerialNumbers)
             {
-                bool cr = ConnectMotor(motorSerialNumber);
                 // Stops at the first failure; motors already connected stay in the list.
-                if (!cr)
-                    return cr;
+                if (!ConnectMotor(motorSerialNumber))
+                    return false;
             }
             return true;
         }
