@@ -112,7 +112,7 @@ namespace Motors
                 MoveToPosition(position);
             }
         }
-        public override void DetermineArriveOrNot_Fast(decimal newPosition1)
+        public override void DetermineArriveOrNot_Fast(decimal newPosition)
         {
             bool flag = true;
 
@@ -120,13 +120,13 @@ namespace Motors
             // there is no timeout if it never arrives.
             while (flag)
             {
-                decimal temp = Math.Abs(newPosition1 - device.Position);
+                decimal temp = Math.Abs(newPosition - device.Position);
                 // The two bounds treat positions near 0 and near 360 as the same point, since a
                 // difference near 360 is only a small gap across the wrap.
                 if (temp < 0.05M || temp > 359.95M)
                 {
                     Thread.Sleep(50);
-                    temp = Math.Abs(newPosition1 - device.Position);
+                    temp = Math.Abs(newPosition - device.Position);
                     // Reads the position anew after the pause, so a stage that only passes the
                     // target is not taken as arrived.
                     if (temp < 0.05M || temp > 359.95M)
@@ -230,17 +230,17 @@ namespace Motors
                 MoveToPosition(position);
             }
         }
-        public override void DetermineArriveOrNot_Fast(decimal newPosition1)
+        public override void DetermineArriveOrNot_Fast(decimal newPosition)
         {
             bool flag = true;
             
             while (flag)
             {
-                decimal temp = Math.Abs(newPosition1 - device.Position);
+                decimal temp = Math.Abs(newPosition - device.Position);
                 if (temp < 0.05M || temp > 359.95M)
                 {
                     Thread.Sleep(50);
-                    temp = Math.Abs(newPosition1 - device.Position);
+                    temp = Math.Abs(newPosition - device.Position);
                     if (temp < 0.05M || temp > 359.95M)
                     {
                         flag = false;
@@ -275,7 +275,7 @@ namespace Motors
         public virtual void MoveToPosition(decimal position)
         {
         }
-        public virtual void DetermineArriveOrNot_Fast(decimal newPosition1)
+        public virtual void DetermineArriveOrNot_Fast(decimal newPosition)
         {
         }
     }
